@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using KSP.UI.Screens;
+using UnityEngine;
+
+namespace SuperFilter
+{
+	public class PartsStore
+	{
+		public enum Direction
+		{
+			Up = -1,
+			Down = 1
+		}
+
+		private static string[] TextureExtensions = new string[] { ".dds", ".mbm", ".png", ".tga", ".jpg", ".tif" };
+
+		public int SelectedBasket;
+
+		private Store _settings;
+
+		internal string LoadConfigFile = "";
+
+		public List<RDBasket> RDBaskets = new List<RDBasket>();
+
+		public List<RDBasket> RDBaskets_load = new List<RDBasket>();
+
+		public PartsStore(Store set)
+		{
+			_settings = set;
+		}
+
+		public void CreateNewBasket(int position)
+		{
+			RDBasket rDBasket = new RDBasket(_settings);
+			rDBasket.PanelId = position;
+			RDBaskets.AddUnique(rDBasket);
+		}
+
+		private bool TestFile(string path)
+		{
+			FileInfo fileInfo = new FileInfo(Environment.CurrentDirectory + "\\GameData\\" + path);
+			return fileInfo.Exists;
+		}
+
+		private PruneItem PathAnalisis(PruneItem Item, string altPath)
+		{
+			switch (Item.type)
+			{
+			case ".mu":
+				if (!Item.root.EndsWith(".mu", true, null) && !Item.root.EndsWith(".dae", true, null))
+				{
+					Item.root += ".mu";
+				}
+				if (TestFile(Item.root))
+				{
+					return Item;
+				}
+				if (TestFile(altPath + Item.root))
+				{
+					Item.root = altPath + Item.root;
+					return Item;
+				}
+				if (TestFile(altPath + Item.name + ".mu"))
+				{
+					Item.root = altPath + Item.name + ".mu";
+					return Item;
+				}
+				break;
+			case ".dds":
+				string[] textureExtensions = TextureExtensions;
+				foreach (string text in textureExtensions)
+				{
+					if (TestFile(Item.root + text))
+					{
+						Item.root += text;
+						return Item;
+					}
+				}
+				break;
+			}
+			Item.root += "!==!";
+			return Item;
+		}
+
+		public void MakePruneFile(bool FullLog, string path)
+		{
+			Bank bank = new Bank();
+			bank.FullLog = FullLog;
+			bank.path = path;
+			string text = Environment.CurrentDirectory + "\\GameData\\";
+			foreach (AvailablePart loadedParts in PartLoader.LoadedPartsList)
+			{
+				bool flag = RDBaskets[SelectedBasket].RDParts.Exists((AvailablePart f) => f.name == loadedParts.name);
+				try
+				{
+					if (loadedParts.partUrlConfig == null)
+					{
+						continue;
+					}
+					PruneItem pruneItem = new PruneItem(".cfg", loadedParts.partUrlConfig.parent.fullPath, loadedParts.name);
+					pruneItem.root = pruneItem.root.Substring(text.Length);
+					string altPath = loadedParts.partUrlConfig.parent.parent.path.Substring(text.Length) + "\\";
+					if (!TestFile(pruneItem.root))
+					{
+						pruneItem.root += "!==!";
+						altPath = "";
+					}
+					bank.Add(pruneItem, flag);
+					if (loadedParts.partConfig.values.Contains("mesh"))
+					{
+						string[] values = loadedParts.partConfig.values.GetValues("mesh");
+						foreach (string item in values)
+						{
+							bank.Add(PathAnalisis(new PruneItem(".mu", item, loadedParts.name), altPath), flag);
+						}
+					}
+					else if (loadedParts.partConfig.nodes.Contains("MODEL"))
+					{
+						ConfigNode[] nodes = loadedParts.partConfig.nodes.GetNodes("MODEL");
+						foreach (ConfigNode configNode in nodes)
+						{
+							if (configNode.values.Contains("model"))
+							{
+								string[] values = configNode.values.GetValues("model");
+								foreach (string item2 in values)
+								{
+									bank.Add(PathAnalisis(new PruneItem(".mu", item2, loadedParts.name), altPath), flag);
+								}
+							}
+						}
+					}
+					GameObject gameObject = UnityEngine.Object.Instantiate(loadedParts.iconPrefab) as GameObject;
+					Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>(true);
+					foreach (Renderer renderer in componentsInChildren)
+					{
+						Material[] materials = renderer.materials;
+						foreach (Material material in materials)
+						{
+							string name = material.mainTexture.name;
+							bank.Add(PathAnalisis(new PruneItem(".dds", name, loadedParts.name), altPath), flag);
+						}
+					}
+				}
+				catch
+				{
+				}
+			}
+			bank.MakePrunerFile();
+		}
+
+		public bool PanelFilterReturn(int PanelId, AvailablePart avPart)
+		{
+			RDBasket rDBasket = RDBaskets.Find((RDBasket f) => f.PanelId == PanelId);
+			if (rDBasket == null)
+			{
+				return false;
+			}
+			return rDBasket.BasketFilterFunction(avPart);
+		}
+
+		public bool MovedPartTest(AvailablePart avPart)
+		{
+			bool result = false;
+			foreach (RDBasket rDBasket in RDBaskets)
+			{
+				if (rDBasket.RDParts.Exists((AvailablePart f) => f.name == avPart.name))
+				{
+					if (result)
+					{
+						rDBasket.RDParts.RemoveAll((AvailablePart f) => f.name == avPart.name);
+					}
+					else
+					{
+						result = true;
+					}
+				}
+			}
+			return result;
+		}
+
+		public void MovedPartRemove(AvailablePart avPart)
+		{
+			RDBaskets.ForEach(delegate(RDBasket g)
+			{
+				g.RDParts.RemoveAll((AvailablePart f) => f.name == avPart.name);
+			});
+		}
+
+		public bool MovePart2SelectedBasket(AvailablePart avPart)
+		{
+			if (!_settings._WorkWindow.ShowWindow)
+			{
+				return false;
+			}
+			bool flag = false;
+			MovedPartRemove(avPart);
+			if (RDBaskets[SelectedBasket].filterType == RDBasket.FilterType.RD)
+			{
+				flag = RDBaskets[SelectedBasket].TrueFilter(avPart);
+			}
+			if (!flag)
+			{
+				RDBaskets[SelectedBasket].RDParts.AddUnique(avPart);
+			}
+			EditorPartList.Instance.Refresh();
+			return true;
+		}
+
+		public void BasketChangePosinion(Direction dir)
+		{
+			if (dir == Direction.Up && SelectedBasket == 0)
+			{
+				return;
+			}
+			if (dir == Direction.Down && SelectedBasket == RDBaskets.Count - 1)
+			{
+				return;
+			}
+			SwapBaskets(SelectedBasket, SelectedBasket + (int)dir);
+		}
+
+		public void SwapBaskets(int indexA, int indexB)
+		{
+			int panelId = RDBaskets[indexA].PanelId;
+			RDBaskets[indexA].PanelId = RDBaskets[indexB].PanelId;
+			RDBaskets[indexB].PanelId = panelId;
+			_settings._EditorFilters.Refresh(RDBaskets[indexB].PanelId);
+			_settings._EditorFilters.Refresh(RDBaskets[indexA].PanelId);
+		}
+
+		public void DeleteBasket(int index)
+		{
+			if (RDBaskets[index].filterType == RDBasket.FilterType.MOD)
+			{
+				RDBaskets.ForEach(delegate(RDBasket f)
+				{
+					if (f.PanelId > index)
+					{
+						f.PanelId--;
+					}
+				});
+				int num = RDBaskets.Count - 1;
+				RDBaskets[index].PanelId = num;
+				RDBaskets[index].buttoncolor = Color.red;
+				RDBaskets[index].buttonCategoryName = "!to deleting - Dont press me!";
+				_settings._EditorFilters.Refresh(RDBaskets[index].PanelId);
+				RDBaskets.RemoveAt(index);
+				PartCategorizer.Category category = PartCategorizer.Instance.filters.Find((PartCategorizer.Category f) => f.button.categoryName == "Filter by Function");
+				category.subcategories.RemoveAt(num);
+				RDBaskets.ForEach(delegate(RDBasket f)
+				{
+					_settings._EditorFilters.Refresh(f.PanelId);
+				});
+			}
+		}
+
+		public void Load(ConfigNode _node)
+		{
+			ConfigNode configNode = new ConfigNode();
+			if (_node.HasValue("LoadConfigFile"))
+			{
+				string value = _node.GetValue("LoadConfigFile");
+				configNode = ConfigNode.Load(value);
+			}
+			else
+			{
+				_node.CopyTo(configNode);
+			}
+			LoadConfigFile = "";
+			ConfigNode[] nodes = configNode.GetNodes("Basket");
+			foreach (ConfigNode node in nodes)
+			{
+				RDBasket rDBasket = new RDBasket(_settings);
+				rDBasket.Load(node);
+				RDBaskets_load.Add(rDBasket);
+			}
+		}
+
+		public ConfigNode Save()
+		{
+			ConfigNode configNode = new ConfigNode();
+			if (LoadConfigFile.Length > 0)
+			{
+				configNode.AddValue("LoadConfigFile", LoadConfigFile);
+			}
+			else
+			{
+				RDBaskets.ForEach(delegate(RDBasket f)
+				{
+					configNode.AddNode("Basket", f.Save());
+				});
+			}
+			return configNode;
+		}
+
+		public void ApplyLoadingSave()
+		{
+			foreach (RDBasket RDBasket2 in RDBaskets)
+			{
+				if (RDBaskets_load.Exists((RDBasket f) => f.filterType == RDBasket.FilterType.RD && f.ID == RDBasket2.ID))
+				{
+					RDBasket rDBasket = RDBaskets_load.Find((RDBasket f) => f.filterType == RDBasket.FilterType.RD && f.ID == RDBasket2.ID);
+					RDBasket2.marker = rDBasket.PanelId;
+					RDBasket2.buttonCategoryName = rDBasket.buttonCategoryName;
+					RDBasket2.buttonIcon = rDBasket.buttonIcon;
+					RDBasket2.buttoncolor = rDBasket.buttoncolor;
+					foreach (string p in rDBasket.RDParts_prox)
+					{
+						if (PartLoader.LoadedPartsList.Exists((AvailablePart f) => f.name == p))
+						{
+							RDBasket2.RDParts.AddUnique(PartLoader.LoadedPartsList.Find((AvailablePart f) => f.name == p));
+						}
+					}
+				}
+				else
+				{
+					RDBasket2.marker = RDBasket2.PanelId + 1000;
+				}
+			}
+			foreach (RDBasket item in RDBaskets_load)
+			{
+				if (item.filterType != RDBasket.FilterType.MOD)
+				{
+					continue;
+				}
+				RDBasket rDBasket2 = _settings._EditorFilters.AddAddonFilter(item.buttonCategoryName, item.buttonIcon, item.buttoncolor);
+				rDBasket2.marker = item.PanelId;
+				foreach (string n in item.RDParts_prox)
+				{
+					if (PartLoader.LoadedPartsList.Exists((AvailablePart f) => f.name == n))
+					{
+						rDBasket2.RDParts.AddUnique(PartLoader.LoadedPartsList.Find((AvailablePart f) => f.name == n));
+					}
+				}
+			}
+			RDBaskets.Sort((RDBasket a, RDBasket b) => a.marker.CompareTo(b.marker));
+			int index = 0;
+			RDBaskets.ForEach(delegate(RDBasket f)
+			{
+				f.PanelId = index;
+				_settings._EditorFilters.Refresh(index);
+				index++;
+			});
+		}
+
+		public void ExportCFG(string path)
+		{
+			string file = Extensions.GetStringTime() + ".SuperFilter.cfg.configure";
+			Save().Save(path + "\\" + file);
+		}
+	}
+}
