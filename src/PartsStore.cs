@@ -197,7 +197,7 @@ namespace SuperFilter
 			}
 			bool flag = false;
 			MovedPartRemove(avPart);
-			if (RDBaskets[SelectedBasket].filterType == RDBasket.FilterType.RD)
+			if (RDBaskets[SelectedBasket].filterType == RDBasket.FilterType.KSP)
 			{
 				flag = RDBaskets[SelectedBasket].TrueFilter(avPart);
 			}
@@ -300,9 +300,9 @@ namespace SuperFilter
 		{
 			foreach (RDBasket RDBasket2 in RDBaskets)
 			{
-				if (RDBaskets_load.Exists((RDBasket f) => f.filterType == RDBasket.FilterType.RD && f.ID == RDBasket2.ID))
+				if (RDBaskets_load.Exists((RDBasket f) => f.filterType == RDBasket.FilterType.KSP && f.ID == RDBasket2.ID))
 				{
-					RDBasket rDBasket = RDBaskets_load.Find((RDBasket f) => f.filterType == RDBasket.FilterType.RD && f.ID == RDBasket2.ID);
+					RDBasket rDBasket = RDBaskets_load.Find((RDBasket f) => f.filterType == RDBasket.FilterType.KSP && f.ID == RDBasket2.ID);
 					RDBasket2.marker = rDBasket.PanelId;
 					RDBasket2.buttonCategoryName = rDBasket.buttonCategoryName;
 					RDBasket2.buttonIcon = rDBasket.buttonIcon;
