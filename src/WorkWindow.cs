@@ -409,8 +409,8 @@ namespace SuperFilter
             void Awake()
             {
 
-                if (EditorPartList.Instance && EditorPartList.Instance.partPrefab.gameObject.GetComponent<EditorClickListenerSF>() == null)
-                    EditorPartList.Instance.partPrefab.gameObject.AddComponent<EditorClickListenerSF>();
+                if (EditorPartList.Instance && EditorPartList.Instance.partPrefab.gameObject.GetComponent<SuperFilter.EditorClickListenerSF>() == null)
+                    EditorPartList.Instance.partPrefab.gameObject.AddComponent<SuperFilter.EditorClickListenerSF>();
             }
         }
 
