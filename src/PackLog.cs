@@ -70,7 +70,7 @@ namespace SuperFilter
         }
         public void MakePrunerFile()
         {
-            String LogPath = path + "\\" + Extensions.GetStringTime() + ".SuperFilter";
+            String LogPath = path + "/" + Extensions.GetStringTime() + ".SuperFilter";
 
             Print(LogPath + ".log.csv");
 

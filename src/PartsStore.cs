@@ -41,7 +41,7 @@ namespace SuperFilter
 
 		private bool TestFile(string path)
 		{
-			FileInfo fileInfo = new FileInfo(Environment.CurrentDirectory + "\\GameData\\" + path);
+			FileInfo fileInfo = new FileInfo(Environment.CurrentDirectory + "/GameData/" + path);
 			return fileInfo.Exists;
 		}
 
@@ -90,7 +90,7 @@ namespace SuperFilter
 			Bank bank = new Bank();
 			bank.FullLog = FullLog;
 			bank.path = path;
-			string text = Environment.CurrentDirectory + "\\GameData\\";
+			string text = Environment.CurrentDirectory + "/GameData/";
 			foreach (AvailablePart loadedParts in PartLoader.LoadedPartsList)
 			{
 				bool flag = RDBaskets[SelectedBasket].RDParts.Exists((AvailablePart f) => f.name == loadedParts.name);
@@ -102,7 +102,7 @@ namespace SuperFilter
 					}
 					PruneItem pruneItem = new PruneItem(".cfg", loadedParts.partUrlConfig.parent.fullPath, loadedParts.name);
 					pruneItem.root = pruneItem.root.Substring(text.Length);
-					string altPath = loadedParts.partUrlConfig.parent.parent.path.Substring(text.Length) + "\\";
+					string altPath = loadedParts.partUrlConfig.parent.parent.path.Substring(text.Length) + "/";
 					if (!TestFile(pruneItem.root))
 					{
 						pruneItem.root += "!==!";
@@ -349,7 +349,7 @@ namespace SuperFilter
 		public void ExportCFG(string path)
 		{
 			string file = Extensions.GetStringTime() + ".SuperFilter.cfg.configure";
-			Save().Save(path + "\\" + file);
+			Save().Save(path + "/" + file);
 		}
 	}
 }

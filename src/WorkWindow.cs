@@ -300,7 +300,7 @@ namespace SuperFilter
 
                 var currentDir = System.Environment.CurrentDirectory;
                 if (SaveFolder.Length > 0)
-                    currentDir += "\\" + SaveFolder;
+                    currentDir += "/" + SaveFolder;
 
                 GUILayout.Label("Selected path:" + currentDir);
                 bool iE = Directory.Exists(currentDir);
