@@ -18,12 +18,10 @@ public class KSPAddon : Attribute
     public enum Startup { SpaceCentre, EditorAny }
 
     public Startup startup;
-    public bool once;
 
     public KSPAddon(Startup startup, bool once)
     {
         this.startup = startup;
-        this.once = once;
     }
 }
 
