@@ -143,6 +143,7 @@ namespace SuperFilter
 							bank.Add(PathAnalisis(new PruneItem(".dds", name, loadedParts.name), altPath), flag);
 						}
 					}
+					UnityEngine.Object.Destroy(gameObject);
 				}
 				catch
 				{

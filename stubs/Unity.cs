@@ -55,10 +55,10 @@ namespace UnityEngine
             }
         }
 
-        // The live components of type T on active game objects, in the order they were made.
-        public static T[] FindObjectsOfType<T>() where T : Object
+        // The live components of type T on active game objects (or on all of them), in the order they were made.
+        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
         {
-            return GameObject.all.Where(g => g.activeSelf).SelectMany(g => g.components).OfType<T>().ToArray();
+            return GameObject.all.Where(g => includeInactive || g.activeSelf).SelectMany(g => g.components).OfType<T>().ToArray();
         }
     }
 

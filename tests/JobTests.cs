@@ -269,7 +269,9 @@ public class JobTests : IDisposable
         Do("drag engineA");
         Do("drag tank");
         Press(Specs);
+        int renderers = UnityEngine.Object.FindObjectsOfType<Renderer>(true).Length;
         Press("button MakePruneFile");
+        Assert.Equal(renderers, UnityEngine.Object.FindObjectsOfType<Renderer>(true).Length);
         string[] expected = { "ModX/Parts/tank/tank.cfg", "ModX/Parts/tank/tank.mu", "ModX/Parts/tank/tank.png", "Squad/Parts/Engine/engineA.cfg", "Squad/Parts/Engine/engineA.mu" };
         Assert.Equal(expected, File.ReadAllLines(Directory.GetFiles(saves, "*.prnl").Single()));
         Assert.DoesNotContain("pod", File.ReadAllText(Directory.GetFiles(saves, "*.log.csv").Single()));
