@@ -6,8 +6,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The jobs of ../shared/JOBS.md, each played through the host example on a fresh copy of the sample KSP folder.
-public class JobTests : IDisposable
+// The player's work in the editor, each piece played through the host example on a fresh copy of the sample KSP folder.
+public class SuperFilterTests : IDisposable
 {
     private const string Specs = "toggle [ ] Specs & Irreversibles";
     private readonly string folder = Directory.CreateTempSubdirectory("SuperFilter").FullName;
@@ -15,7 +15,7 @@ public class JobTests : IDisposable
     private readonly StringWriter output = new StringWriter();
     private Host host;
 
-    public JobTests()
+    public SuperFilterTests()
     {
         string sample = Path.Combine(AppContext.BaseDirectory, "KSP");
         foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
@@ -66,7 +66,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job01_TheScenarioIsRegisteredForTheEditorOncePerGame()
+    public void TheScenarioIsRegisteredForTheEditorOncePerGame()
     {
         Do("leave");
         ProtoScenarioModule scenario = Assert.Single(HighLogic.CurrentGame.scenarios);
@@ -75,7 +75,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job02_StockSubcategoriesBecomeBasketsThatFilterTheirParts()
+    public void StockSubcategoriesBecomeBasketsThatFilterTheirParts()
     {
         Assert.Equal("FuelTank,Pods,Engine", Names);
         Assert.All(Parts.RDBaskets, b => Assert.Equal(RDBasket.FilterType.KSP, b.filterType));
@@ -87,7 +87,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job03_TheToolbarButtonTogglesTheWindowOnlyInTheEditorAndTheMouseOverItLocksTheEditor()
+    public void TheToolbarButtonTogglesTheWindowOnlyInTheEditorAndTheMouseOverItLocksTheEditor()
     {
         Assert.Contains("== SuperFilter ==", Do("toolbar"));
         Do("mouse 300 250");
@@ -100,7 +100,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job04_TheBasketIconSelectsTheBasket()
+    public void TheBasketIconSelectsTheBasket()
     {
         Do("toolbar");
         Press("button Engine");
@@ -108,7 +108,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job05_NewSetsAPinkBasketAndRefusesANameInUse()
+    public void NewSetsAPinkBasketAndRefusesANameInUse()
     {
         Do("toolbar");
         Press("button NEW");
@@ -126,7 +126,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job06_EditRenamesABasketAndChangesItsIcon()
+    public void EditRenamesABasketAndChangesItsIcon()
     {
         Do("toolbar");
         Press("button Pods");
@@ -140,7 +140,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job07_MoveUpAndDownReorderTheSelectedBasketButNotPastAnEnd()
+    public void MoveUpAndDownReorderTheSelectedBasketButNotPastAnEnd()
     {
         Do("toolbar");
         Press("button FuelTank");
@@ -156,7 +156,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job08_PressingAPartIconMovesItIntoTheSelectedBasketOnlyWithTheWindowOpen()
+    public void PressingAPartIconMovesItIntoTheSelectedBasketOnlyWithTheWindowOpen()
     {
         Assert.Contains("[ScrollRect]", Do("drag engineA"));
         Assert.All(Parts.RDBaskets, b => Assert.Empty(b.RDParts));
@@ -173,7 +173,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job09_DeleteRemovesAnExtraBasketAndKeepsAStockOne()
+    public void DeleteRemovesAnExtraBasketAndKeepsAStockOne()
     {
         Do("toolbar");
         NewBasket("Mine");
@@ -190,7 +190,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job10_BasketsComeBackOnTheNextVisitAndAfterANewStart()
+    public void BasketsComeBackOnTheNextVisitAndAfterANewStart()
     {
         Func<string> describe = () => string.Join(";", Parts.RDBaskets.OrderBy(b => b.PanelId).Select(b =>
             $"{b.PanelId} {b.buttonCategoryName} {b.buttonIcon.name} {b.buttoncolor.g} {b.filterType} {string.Join(",", b.RDParts.Select(p => p.name))}"));
@@ -215,7 +215,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job11_TheSaveFolderShowsItsFullPathAndWhetherItExists()
+    public void TheSaveFolderShowsItsFullPathAndWhetherItExists()
     {
         Do("toolbar");
         Press(Specs);
@@ -227,7 +227,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job12_ExportWritesTheBasketsIntoTheSaveFolder()
+    public void ExportWritesTheBasketsIntoTheSaveFolder()
     {
         string saves = Directory.CreateDirectory(Path.Combine(folder, "_SuperFilter")).FullName;
         Do("toolbar");
@@ -238,7 +238,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job13_ImportLoadsTheChosenFileOnTheNextVisit()
+    public void ImportLoadsTheChosenFileOnTheNextVisit()
     {
         string saves = Directory.CreateDirectory(Path.Combine(folder, "_SuperFilter")).FullName;
         Do("toolbar");
@@ -260,7 +260,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job14_ThePruneFileListsTheFilesThatOnlyTheSelectedBasketsPartsUse()
+    public void ThePruneFileListsTheFilesThatOnlyTheSelectedBasketsPartsUse()
     {
         string saves = Directory.CreateDirectory(Path.Combine(folder, "_SuperFilter")).FullName;
         Do("toolbar");
