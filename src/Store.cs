@@ -28,22 +28,19 @@ namespace SuperFilter
 
 		public void Load(ConfigNode node)
 		{
-			if (!node.HasNode("SaveGameSpecificSettings"))
+			if (!node.HasNode(NodeName))
 			{
 				Save(node);
 				return;
 			}
-			SaveLoad saveLoad = new SaveLoad("[SuperFilter mod]", this);
-			saveLoad.GetValuesFromSave(node.GetNode("SaveGameSpecificSettings"));
+			new SaveLoad("[SuperFilter mod]", this).GetValuesFromSave(node.GetNode(NodeName));
 		}
 
 		public void Save(ConfigNode node)
 		{
 			MonoBehaviour.print("[SuperFilter] Begin save");
-			ConfigNode configNode;
-			configNode = ((!node.HasNode("SaveGameSpecificSettings")) ? node.AddNode("SaveGameSpecificSettings") : node.GetNode("SaveGameSpecificSettings"));
-			SaveLoad saveLoad = new SaveLoad("[SuperFilter mod]", this);
-			saveLoad.PutValuesToSave(configNode);
+			ConfigNode configNode = node.HasNode(NodeName) ? node.GetNode(NodeName) : node.AddNode(NodeName);
+			new SaveLoad("[SuperFilter mod]", this).PutValuesToSave(configNode);
 			MonoBehaviour.print("[SuperFilter] End save");
 		}
 	}
