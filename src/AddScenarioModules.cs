@@ -9,10 +9,9 @@ namespace SuperFilter
 		private void Start()
 		{
 			Game currentGame = HighLogic.CurrentGame;
-			ProtoScenarioModule protoScenarioModule = currentGame.scenarios.Find((ProtoScenarioModule s) => s.moduleName == typeof(SuperFilter).Name);
-			if (protoScenarioModule == null)
+			if (!currentGame.scenarios.Exists((ProtoScenarioModule s) => s.moduleName == typeof(SuperFilter).Name))
 			{
-				protoScenarioModule = currentGame.AddProtoScenarioModule(typeof(SuperFilter), GameScenes.EDITOR);
+				currentGame.AddProtoScenarioModule(typeof(SuperFilter), GameScenes.EDITOR);
 			}
 		}
 	}
