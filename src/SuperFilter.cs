@@ -7,7 +7,7 @@ namespace SuperFilter
 {
 	public class SuperFilter : ScenarioModule
 	{
-		public class EditorClickListenerSF : MonoBehaviour, IInitializePotentialDragHandler, IEventSystemHandler
+		public class EditorClickListenerSF : MonoBehaviour, IInitializePotentialDragHandler
 		{
 			private static Store _settings;
 
@@ -64,9 +64,9 @@ namespace SuperFilter
 			if (HighLogic.LoadedScene == GameScenes.EDITOR)
 			{
 				_settings._EditorFilters.AutoPutFiltres(1);
-				_settings._stepper = base.gameObject.AddComponent<Stepper>();
+				_settings._stepper = gameObject.AddComponent<Stepper>();
 				_settings._stepper.SetSettings(_settings);
-				_settings._WorkWindow = base.gameObject.AddComponent<WorkWindow>();
+				_settings._WorkWindow = gameObject.AddComponent<WorkWindow>();
 				_settings._WorkWindow.SetSettings(_settings);
 				print("[SuperFilter] Begin intercept");
 				if (EditorPartList.Instance.partPrefab.gameObject.GetComponent<EditorClickListenerSF>() == null)
@@ -76,7 +76,7 @@ namespace SuperFilter
 				}
 				EditorPartList.Instance.partPrefab.gameObject.GetComponent<EditorClickListenerSF>().SetSettings(_settings);
 				print("[SuperFilter] End intercept");
-				_settings._BasketWindow = base.gameObject.AddComponent<EditBasketWindow>();
+				_settings._BasketWindow = gameObject.AddComponent<EditBasketWindow>();
 				_settings._BasketWindow.SetSettings(_settings);
 			}
 		}
