@@ -70,12 +70,11 @@ namespace SuperFilter
 				}
 				break;
 			case ".dds":
-				string[] textureExtensions = TextureExtensions;
-				foreach (string text in textureExtensions)
+				foreach (string extension in TextureExtensions)
 				{
-					if (TestFile(Item.root + text))
+					if (TestFile(Item.root + extension))
 					{
-						Item.root += text;
+						Item.root += extension;
 						return Item;
 					}
 				}
@@ -90,57 +89,51 @@ namespace SuperFilter
 			Bank bank = new Bank();
 			bank.FullLog = FullLog;
 			bank.path = path;
-			string text = Environment.CurrentDirectory + "/GameData/";
-			foreach (AvailablePart loadedParts in PartLoader.LoadedPartsList)
+			string gameDataPath = Environment.CurrentDirectory + "/GameData/";
+			foreach (AvailablePart loadedPart in PartLoader.LoadedPartsList)
 			{
-				bool flag = RDBaskets[SelectedBasket].RDParts.Exists((AvailablePart f) => f.name == loadedParts.name);
+				bool isCandidat = RDBaskets[SelectedBasket].RDParts.Exists((AvailablePart f) => f.name == loadedPart.name);
 				try
 				{
-					if (loadedParts.partUrlConfig == null)
+					if (loadedPart.partUrlConfig == null)
 					{
 						continue;
 					}
-					PruneItem pruneItem = new PruneItem(".cfg", loadedParts.partUrlConfig.parent.fullPath, loadedParts.name);
-					pruneItem.root = pruneItem.root.Substring(text.Length);
-					string altPath = loadedParts.partUrlConfig.parent.parent.path.Substring(text.Length) + "/";
+					PruneItem pruneItem = new PruneItem(".cfg", loadedPart.partUrlConfig.parent.fullPath, loadedPart.name);
+					pruneItem.root = pruneItem.root.Substring(gameDataPath.Length);
+					string altPath = loadedPart.partUrlConfig.parent.parent.path.Substring(gameDataPath.Length) + "/";
 					if (!TestFile(pruneItem.root))
 					{
 						pruneItem.root += "!==!";
 						altPath = "";
 					}
-					bank.Add(pruneItem, flag);
-					if (loadedParts.partConfig.values.Contains("mesh"))
+					bank.Add(pruneItem, isCandidat);
+					if (loadedPart.partConfig.values.Contains("mesh"))
 					{
-						string[] values = loadedParts.partConfig.values.GetValues("mesh");
-						foreach (string item in values)
+						foreach (string mesh in loadedPart.partConfig.values.GetValues("mesh"))
 						{
-							bank.Add(PathAnalisis(new PruneItem(".mu", item, loadedParts.name), altPath), flag);
+							bank.Add(PathAnalisis(new PruneItem(".mu", mesh, loadedPart.name), altPath), isCandidat);
 						}
 					}
-					else if (loadedParts.partConfig.nodes.Contains("MODEL"))
+					else if (loadedPart.partConfig.nodes.Contains("MODEL"))
 					{
-						ConfigNode[] nodes = loadedParts.partConfig.nodes.GetNodes("MODEL");
-						foreach (ConfigNode configNode in nodes)
+						foreach (ConfigNode configNode in loadedPart.partConfig.nodes.GetNodes("MODEL"))
 						{
 							if (configNode.values.Contains("model"))
 							{
-								string[] values = configNode.values.GetValues("model");
-								foreach (string item2 in values)
+								foreach (string model in configNode.values.GetValues("model"))
 								{
-									bank.Add(PathAnalisis(new PruneItem(".mu", item2, loadedParts.name), altPath), flag);
+									bank.Add(PathAnalisis(new PruneItem(".mu", model, loadedPart.name), altPath), isCandidat);
 								}
 							}
 						}
 					}
-					GameObject gameObject = UnityEngine.Object.Instantiate(loadedParts.iconPrefab) as GameObject;
-					Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>(true);
-					foreach (Renderer renderer in componentsInChildren)
+					GameObject gameObject = UnityEngine.Object.Instantiate(loadedPart.iconPrefab);
+					foreach (Renderer renderer in gameObject.GetComponentsInChildren<Renderer>(true))
 					{
-						Material[] materials = renderer.materials;
-						foreach (Material material in materials)
+						foreach (Material material in renderer.materials)
 						{
-							string name = material.mainTexture.name;
-							bank.Add(PathAnalisis(new PruneItem(".dds", name, loadedParts.name), altPath), flag);
+							bank.Add(PathAnalisis(new PruneItem(".dds", material.mainTexture.name, loadedPart.name), altPath), isCandidat);
 						}
 					}
 					UnityEngine.Object.Destroy(gameObject);
