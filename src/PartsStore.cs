@@ -189,13 +189,13 @@ namespace SuperFilter
 			{
 				return false;
 			}
-			bool flag = false;
+			bool inStockFilter = false;
 			MovedPartRemove(avPart);
 			if (RDBaskets[SelectedBasket].filterType == RDBasket.FilterType.KSP)
 			{
-				flag = RDBaskets[SelectedBasket].TrueFilter(avPart);
+				inStockFilter = RDBaskets[SelectedBasket].TrueFilter(avPart);
 			}
-			if (!flag)
+			if (!inStockFilter)
 			{
 				RDBaskets[SelectedBasket].RDParts.AddUnique(avPart);
 			}
@@ -236,14 +236,14 @@ namespace SuperFilter
 						f.PanelId--;
 					}
 				});
-				int num = RDBaskets.Count - 1;
-				RDBaskets[index].PanelId = num;
+				int lastPanelId = RDBaskets.Count - 1;
+				RDBaskets[index].PanelId = lastPanelId;
 				RDBaskets[index].buttoncolor = Color.red;
 				RDBaskets[index].buttonCategoryName = "!to deleting - Dont press me!";
 				_settings._EditorFilters.Refresh(RDBaskets[index].PanelId);
 				RDBaskets.RemoveAt(index);
 				PartCategorizer.Category category = PartCategorizer.Instance.filters.Find((PartCategorizer.Category f) => f.button.categoryName == "Filter by Function");
-				category.subcategories.RemoveAt(num);
+				category.subcategories.RemoveAt(lastPanelId);
 				RDBaskets.ForEach(delegate(RDBasket f)
 				{
 					_settings._EditorFilters.Refresh(f.PanelId);
@@ -292,41 +292,41 @@ namespace SuperFilter
 
 		public void ApplyLoadingSave()
 		{
-			foreach (RDBasket RDBasket2 in RDBaskets)
+			foreach (RDBasket basket in RDBaskets)
 			{
-				if (RDBaskets_load.Exists((RDBasket f) => f.filterType == RDBasket.FilterType.KSP && f.ID == RDBasket2.ID))
+				if (RDBaskets_load.Exists((RDBasket f) => f.filterType == RDBasket.FilterType.KSP && f.ID == basket.ID))
 				{
-					RDBasket rDBasket = RDBaskets_load.Find((RDBasket f) => f.filterType == RDBasket.FilterType.KSP && f.ID == RDBasket2.ID);
-					RDBasket2.marker = rDBasket.PanelId;
-					RDBasket2.buttonCategoryName = rDBasket.buttonCategoryName;
-					RDBasket2.buttonIcon = rDBasket.buttonIcon;
-					RDBasket2.buttoncolor = rDBasket.buttoncolor;
-					foreach (string p in rDBasket.RDParts_prox)
+					RDBasket loaded = RDBaskets_load.Find((RDBasket f) => f.filterType == RDBasket.FilterType.KSP && f.ID == basket.ID);
+					basket.marker = loaded.PanelId;
+					basket.buttonCategoryName = loaded.buttonCategoryName;
+					basket.buttonIcon = loaded.buttonIcon;
+					basket.buttoncolor = loaded.buttoncolor;
+					foreach (string p in loaded.RDParts_prox)
 					{
 						if (PartLoader.LoadedPartsList.Exists((AvailablePart f) => f.name == p))
 						{
-							RDBasket2.RDParts.AddUnique(PartLoader.LoadedPartsList.Find((AvailablePart f) => f.name == p));
+							basket.RDParts.AddUnique(PartLoader.LoadedPartsList.Find((AvailablePart f) => f.name == p));
 						}
 					}
 				}
 				else
 				{
-					RDBasket2.marker = RDBasket2.PanelId + 1000;
+					basket.marker = basket.PanelId + 1000;
 				}
 			}
-			foreach (RDBasket item in RDBaskets_load)
+			foreach (RDBasket loaded in RDBaskets_load)
 			{
-				if (item.filterType != RDBasket.FilterType.MOD)
+				if (loaded.filterType != RDBasket.FilterType.MOD)
 				{
 					continue;
 				}
-				RDBasket rDBasket2 = _settings._EditorFilters.AddAddonFilter(item.buttonCategoryName, item.buttonIcon, item.buttoncolor);
-				rDBasket2.marker = item.PanelId;
-				foreach (string n in item.RDParts_prox)
+				RDBasket basket = _settings._EditorFilters.AddAddonFilter(loaded.buttonCategoryName, loaded.buttonIcon, loaded.buttoncolor);
+				basket.marker = loaded.PanelId;
+				foreach (string n in loaded.RDParts_prox)
 				{
 					if (PartLoader.LoadedPartsList.Exists((AvailablePart f) => f.name == n))
 					{
-						rDBasket2.RDParts.AddUnique(PartLoader.LoadedPartsList.Find((AvailablePart f) => f.name == n));
+						basket.RDParts.AddUnique(PartLoader.LoadedPartsList.Find((AvailablePart f) => f.name == n));
 					}
 				}
 			}
