@@ -129,17 +129,17 @@ namespace SuperFilter
 
 
 
-        private bool setS = false;
+        private bool stylesSet = false;
         protected GUIStyle richKSPButton;
         protected GUIStyle richUButton;
         protected GUIStyle toolTip;
         protected void SetStyles()
         {
-            if (setS)
+            if (stylesSet)
             {
                 return;
             }
-            setS = true;
+            stylesSet = true;
 
             richKSPButton = new GUIStyle(HighLogic.Skin.box);
             richKSPButton.fixedWidth = 32;
@@ -283,8 +283,8 @@ namespace SuperFilter
 
 
                 GUILayout.BeginVertical("Box");
-                var gv = new GUIContent("DELETE Basket", "!You can delete only the extra baskets(pink)!\n!Deleted baskets will be marked in red!\n!To apply to need reload the editor!");
-                if (GUILayout.Button(gv, richUButton))
+                var deleteContent = new GUIContent("DELETE Basket", "!You can delete only the extra baskets(pink)!\n!Deleted baskets will be marked in red!\n!To apply to need reload the editor!");
+                if (GUILayout.Button(deleteContent, richUButton))
                 {
                     _settings._PartsStore.DeleteBasket(_settings._PartsStore.SelectedBasket);
                 }
@@ -303,8 +303,8 @@ namespace SuperFilter
                     currentDir += "/" + SaveFolder;
 
                 GUILayout.Label("Selected path:" + currentDir);
-                bool iE = Directory.Exists(currentDir);
-                GUILayout.Label("Path exists?:" + iE.ToString());
+                bool pathExists = Directory.Exists(currentDir);
+                GUILayout.Label("Path exists?:" + pathExists.ToString());
 
                 GUILayout.EndVertical();
 
@@ -329,7 +329,7 @@ namespace SuperFilter
                 }
 
 
-                if (iE)
+                if (pathExists)
                 {
                     GUILayout.Space(10);
                     if (_settings._PartsStore.LoadConfigFile.Length == 0)
@@ -338,10 +338,10 @@ namespace SuperFilter
                         GUILayout.Label("Files is aviable to import(" + configFiles.Length + "):");
                         foreach (var file in configFiles)
                         {
-                            var fileName = new FileInfo(file);
-                            var fileName2 = fileName.Name.Split('.')[0];
+                            var fileInfo = new FileInfo(file);
+                            var fileName = fileInfo.Name.Split('.')[0];
 
-                            var Text = new GUIContent(fileName2, "!To apply to need reload the editor!");
+                            var Text = new GUIContent(fileName, "!To apply to need reload the editor!");
                             if( GUILayout.Button(Text) )
                             {
                                 _settings._PartsStore.LoadConfigFile = file;
@@ -350,9 +350,9 @@ namespace SuperFilter
                     }
                     else
                     {
-                        var fileName = new FileInfo(_settings._PartsStore.LoadConfigFile);
-                        var fileName2 = fileName.Name.Split('.')[0];
-                        GUILayout.Label("Selected:" + fileName2);
+                        var fileInfo = new FileInfo(_settings._PartsStore.LoadConfigFile);
+                        var fileName = fileInfo.Name.Split('.')[0];
+                        GUILayout.Label("Selected:" + fileName);
                         var Text = new GUIContent("Cancel");
                         if (GUILayout.Button(Text))
                         {
