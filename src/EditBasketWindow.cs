@@ -124,7 +124,7 @@ namespace SuperFilter
             GUILayout.EndHorizontal();
 
             GUILayout.Label("Select="+PartCategorizer.Instance.iconLoader.icons[selectedPic].iconSelected.name.ToString());
-            var gg = new List<GUIContent>();
+            var iconContents = new List<GUIContent>();
             for (int i = 0; i < PartCategorizer.Instance.iconLoader.icons.Count; i++)
             {
                 GUIContent guicontent = new GUIContent();
@@ -137,9 +137,9 @@ namespace SuperFilter
                     guicontent.image = PartCategorizer.Instance.iconLoader.icons[i].iconNormal;
                 }
                 guicontent.tooltip = PartCategorizer.Instance.iconLoader.icons[i].name.ToString();
-                gg.Add(guicontent);
+                iconContents.Add(guicontent);
             }
-            selectedPic = GUILayout.SelectionGrid(selectedPic, gg.ToArray(), 10, ToolbarStyle, new GUILayoutOption[] { GUILayout.ExpandHeight(true) });
+            selectedPic = GUILayout.SelectionGrid(selectedPic, iconContents.ToArray(), 10, ToolbarStyle, new GUILayoutOption[] { GUILayout.ExpandHeight(true) });
 
             GUI.DragWindow();
         }
